@@ -166,7 +166,7 @@ namespace HostInfo
             System.Windows.Forms.MessageBox.Show("model = " + attrs.Model);
             System.Windows.Forms.MessageBox.Show("model description= " + attrs.ModelDescription);
             System.Windows.Forms.MessageBox.Show("driver version " + attrs.DriverVersion);
-            System.Windows.Forms.MessageBox.Show("WWN " + Convert.ToString(attrs.NodeWWN));
+            System.Windows.Forms.MessageBox.Show("WWN " + BitConverter.ToString(attrs.NodeWWN.wwn));
             System.Windows.Forms.MessageBox.Show("Vendor specific id " + attrs.VendorSpecificID);
 
             return attrs;
