@@ -78,9 +78,8 @@ namespace RalteNor
             {
                 DataOntapDSMUtils.logUtility.WriteLine("ERROR: LogEvent, exception " + ex.Message);
                 DataOntapDSMUtils.logUtility.WriteLine(ex.StackTrace);
+                status = DataOntapDSMConstants.DSM_STATUS.DSM_ERROR;
             }
-            // A parse failure still returns DSM_SUCCESS, because status is only changed inside the
-            // try block.
             return status;
         }
         /// <summary>

@@ -327,5 +327,47 @@ namespace RalteNor
             }
         }
 
+        /// <summary>
+        /// Reads GUIHistoryFile.csv back into the path history, as ExportPathHistoryDictionaryToFile
+        /// wrote it; "NA" statuses become null again. A row that does not parse is logged and
+        /// skipped, and a missing file leaves the history as it is.
+        /// </summary>
+        public void ImportPathHistoryDictionaryFromFile()
+        {
+            string logFileName = DataOntapDSMUtils.InstallDir + "GUIHistoryFile.csv";
+            try
+            {
+                if (!File.Exists(logFileName))
+                {
+                    return;
+                }
+                foreach (string line in File.ReadAllLines(logFileName).Skip(1))
+                {
+                    string[] fields = line.Split('#');
+                    try
+                    {
+                        DataOntapDSMHistory historyItem = new DataOntapDSMHistory(fields[1], fields[2],
+                            (DataOntapDSMConstants.History_Type)Enum.Parse(typeof(DataOntapDSMConstants.History_Type), fields[3]),
+                            fields[4], NullIfNA(fields[5]), NullIfNA(fields[6]), NullIfNA(fields[7]), UInt64.Parse(fields[8]), fields[9]);
+                        AddToPathHistoryDisctionary(fields[0], new List<DataOntapDSMHistory> { historyItem });
+                    }
+                    catch (Exception exc)
+                    {
+                        DataOntapDSMUtils.logUtility.WriteLine("ERROR: ImportPathHistoryDictionaryFromFile, skipped line " + line + ": " + exc.Message);
+                    }
+                }
+            }
+            catch (Exception exc)
+            {
+                DataOntapDSMUtils.logUtility.WriteLine("ERROR: ImportPathHistoryDictionaryFromFile exception " + exc.Message);
+                DataOntapDSMUtils.logUtility.WriteLine(exc.StackTrace);
+            }
+        }
+
+        private static string NullIfNA(string status)
+        {
+            return status == "NA" ? null : status;
+        }
+
     }
 }

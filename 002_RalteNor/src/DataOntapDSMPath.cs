@@ -141,9 +141,9 @@ namespace RalteNor
 
                     if (sbwwn.Length > 0)
                     {
-                        // The last character is never checked. For example, a buffer of "0001"
-                        // counts as all zeros and is discarded.
-                        for (int i = 0; i < sbwwn.Length - 1; i++)
+                        // Every character is checked, so "0001" is kept and only all zeros are
+                        // discarded.
+                        for (int i = 0; i < sbwwn.Length; i++)
                         {
                             if (sbwwn[i] != '0')
                                 isAllZero = false;
@@ -163,7 +163,7 @@ namespace RalteNor
                     {
                         // Resets the flag, which the WWN check above may have cleared.
                         isAllZero = true;
-                        for (int i = 0; i < sbIqn.Length - 1; i++)
+                        for (int i = 0; i < sbIqn.Length; i++)
                         {
                             if (sbIqn[i] != '0')
                                 isAllZero = false;
