@@ -29,7 +29,7 @@ namespace Tests
                         form.Close();
                     }
                     else if (answer != null)
-                        answer(form);
+                        form.BeginInvoke(answer, form); // after this Tick, so the timer can answer boxes the answer opens
                     else
                         form.Close();
                 }

@@ -85,9 +85,3 @@ static void loadAdapters(void)
     }
     fclose(file);
 }
-
-static void ensureLoaded(void)
-{
-    if (adapterCount < 0)
-        loadAdapters();
-}

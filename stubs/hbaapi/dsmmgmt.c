@@ -1,6 +1,6 @@
 /* Stand-in for dsmmgmt.dll, the multipath driver's management library: the initiator of a SCSI
  * port is the adapter of $SANHOST_DIR/adapters.txt (see adapters.h) on that port with the asked
- * protocol; an unknown port gives empty strings. Built as libdsmmgmt.so. */
+ * protocol, read anew on each call; an unknown port gives empty strings. Built as libdsmmgmt.so. */
 #include <strings.h>
 #include "adapters.h"
 
@@ -8,7 +8,7 @@ static void getInitiator(const char *protocol, unsigned int scsiPort, char *addr
                          char *name, int sizeName)
 {
     int i;
-    ensureLoaded();
+    loadAdapters();
     copyField(address, (size_t)sizeAddress, "");
     copyField(name, (size_t)sizeName, "");
     for (i = 0; i < adapterCount; i++) {

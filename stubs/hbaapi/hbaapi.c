@@ -26,6 +26,13 @@ typedef struct {
 } HBA_AdapterAttributes;
 #pragma pack(pop)
 
+/* Reads the file on first use; HBA_RefreshInformation reads it again. */
+static void ensureLoaded(void)
+{
+    if (adapterCount < 0)
+        loadAdapters();
+}
+
 int HBA_GetNumberOfAdapters(void)
 {
     ensureLoaded();
