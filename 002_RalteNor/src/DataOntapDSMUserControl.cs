@@ -234,6 +234,7 @@ namespace RalteNor
                 if (disk.Key == selected)
                     disksGrid.CurrentCell = disksGrid.Rows[disksGrid.Rows.Count - 1].Cells[0];
             }
+            disksGrid.AutoResizeColumns();
             selectedDisk = diskPaths.ContainsKey(selected ?? "") ? selected : diskPaths.Keys.FirstOrDefault();
             ShowPaths();
             ShowHistory();
@@ -241,10 +242,10 @@ namespace RalteNor
 
         private void DisksGrid_SelectionChanged(object sender, EventArgs e)
         {
-            // A row being added is current before its values are set, and disposing the grids
-            // clears the selection.
+            // A row being added is current before its values are set, disposing the grids clears
+            // the selection, and ShowDisks shows the disk it selects again itself.
             string disk = disksGrid.CurrentRow == null ? null : disksGrid.CurrentRow.Cells[0].Value as string;
-            if (Disposing || disk == null || !diskPaths.ContainsKey(disk))
+            if (Disposing || disk == null || disk == selectedDisk || !diskPaths.ContainsKey(disk))
                 return;
             selectedDisk = disk;
             ShowPaths();
@@ -262,6 +263,7 @@ namespace RalteNor
                 AddRow(pathsGrid, icon, p.PathId, p.OperationalState, p.AdminState, p.PathWeight, p.Preferred, p.InitiatorName,
                        p.InitiatorAddress, p.TargetAdapter, p.TargetGroupId, p.TargetPortId, p.DsmId, p.Protocol);
             }
+            pathsGrid.AutoResizeColumns();
         }
 
         private void ShowHistory()
@@ -275,6 +277,7 @@ namespace RalteNor
                 AddRow(historyGrid, LevelIcon(h.Level), h.Level, h.TimeStamp, h.Type, h.PathId, h.Description,
                        h.NTStatus, h.SCSIStatus, h.SRBStatus);
             }
+            historyGrid.AutoResizeColumns();
         }
 
         /// <summary>Appends the events not shown yet.</summary>
@@ -285,6 +288,7 @@ namespace RalteNor
                 return;
             foreach (DataOntapDSMEvent e in events)
                 AddRow(eventsGrid, LevelIcon(e.Level), e.Level, e.TimeStamp, e.Type, e.Description);
+            eventsGrid.AutoResizeColumns();
             eventLogger.UpdateDisplayIndex(events.Count);
         }
 
@@ -327,7 +331,6 @@ namespace RalteNor
         {
             int index = grid.Rows.Add(values);
             ((TextAndImageCell)grid.Rows[index].Cells[0]).Image = icon;
-            grid.AutoResizeColumns();
         }
     }
 }
