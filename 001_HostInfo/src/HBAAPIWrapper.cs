@@ -176,14 +176,14 @@ namespace HostInfo
         {
             // The native side is told each buffer holds 256 characters. hbaWWN and hbaName should
             // therefore have at least that capacity.
-            GetFcAdapterInfoEx(scsiPort, scsiBus, scsiTarget, hbaWWN, 256, hbaName, 256);
+            GetFcAdapterInfoEx(scsiPort, scsiTarget, scsiBus, hbaWWN, 256, hbaName, 256);
         }
 
         public static void GetIscsiAdapterInfo(UInt32 scsiPort, UInt32 scsiTarget, UInt32 scsiBus, StringBuilder hbaWWN, StringBuilder hbaName)
         {
             // The same 256-character buffer sizes apply to the initiator address and name
             // builders.
-            GetISCSIAdapterInfoEx(scsiPort, scsiBus, scsiTarget, hbaWWN, 256, hbaName, 256);
+            GetISCSIAdapterInfoEx(scsiPort, scsiTarget, scsiBus, hbaWWN, 256, hbaName, 256);
         }
     }
 }
