@@ -144,6 +144,13 @@ namespace Tests
             DataOntapDSMUtils.MaxHistoryEntries = 2;
             Assert.Equal(new[] { DataOntapDSMConstants.History_Type.IO_ERROR, DataOntapDSMConstants.History_Type.PATH_FAILED },
                          history.GetPathHistory("SN").Select(h => h.Type).ToArray());
+            System.Threading.Tasks.Task<List<DataOntapDSMHistory>> read;
+            lock (DataOntapDSMHistoryLogger.pathErrorDictionary)
+            {
+                read = System.Threading.Tasks.Task.Run(() => history.GetPathHistory("SN"));
+                Assert.False(read.Wait(300), "errors read while their add holds the lock");
+            }
+            Assert.Equal(2, read.Result.Count);
         }
 
         [Fact]
@@ -190,6 +197,9 @@ namespace Tests
             Assert.Same(cellIcon, cell.Image);
             Assert.Same(columnIcon, ((TextAndImageCell)grid.Rows[0].Cells[0]).Image);
             Assert.Equal(16, cell.Style.Padding.Left);
+            cell.Image = null;
+            Assert.Same(columnIcon, cell.Image);
+            Assert.Equal(0, cell.Style.Padding.Left);
         }
     }
 }

@@ -220,10 +220,13 @@ namespace Tests
         [Fact]
         public void CloseSavesPathHistoryThatIsReadBack()
         {
+            System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
             Open();
             WritePaths("Failed");
             Action("Refresh").PerformClick();
             console.Close();
+            System.Threading.Thread.CurrentThread.CurrentCulture = culture;
             string saved = File.ReadAllLines(DataOntapDSMUtils.InstallDir + "GUIHistoryFile.csv")[1];
             Assert.StartsWith("SN1#Disk1#P1#PATH_FAILED#Path P1 changed from Active/Optimized to Failed#NA#NA#NA#", saved);
 

@@ -14,7 +14,7 @@ namespace RalteNor
         private static List<DataOntapDSMEvent> eventsList = new List<DataOntapDSMEvent>();
         /// <summary>
         /// Position of the first event not yet shown; it moves forward by UpdateDisplayIndex and
-        /// back to zero only by resetDisplayIndex.
+        /// back to zero by resetDisplayIndex and ClearEvenList.
         /// </summary>
         private static int displayIndex = 0;
 
@@ -167,14 +167,18 @@ namespace RalteNor
             }
         }
         /// <summary>
-        /// Unlike the other list operations, this clears without taking the list lock, and it
-        /// leaves displayIndex where it was.
+        /// Clears under the list lock and moves displayIndex back to the start, so events logged
+        /// afterwards are shown.
         /// </summary>
         public DataOntapDSMConstants.DSM_STATUS ClearEvenList()
         {
             try
             {
-                eventsList.Clear();
+                lock (eventsList)
+                {
+                    eventsList.Clear();
+                    displayIndex = 0;
+                }
                 DataOntapDSMUtils.logUtility.WriteLine("DEBUG: eventList is cleared");
                 return DataOntapDSMConstants.DSM_STATUS.DSM_SUCCESS;
             }

@@ -61,6 +61,7 @@ namespace RalteNor
             dsmProp.eventDSMOK_Clicked += new EventHandler(dsmControl.DSM_MPIOPropertiesChanged);
             dsmProp.eventMPIOOK_Clicked += new EventHandler(dsmControl.DSM_MPIOPropertiesChanged);
             dsmProp.ShowDialog();
+            dsmProp.Dispose();
         }
 
         public void DisplaySettings()
@@ -68,11 +69,13 @@ namespace RalteNor
             RalteNor.DSMSettingsForm dsmsettingsform = new DSMSettingsForm();
             dsmsettingsform.eventOK_Clicked += new EventHandler(dsmControl.DSMSettingsChanged);
             dsmsettingsform.ShowDialog();
+            dsmsettingsform.Dispose();
         }
         public void AboutDSMManagement()
         {
             DataOntapDSMAbout DSMManagement = new DataOntapDSMAbout();
             DSMManagement.ShowDialog();
+            DSMManagement.Dispose();
         }
         public void UserRefresh()
         {

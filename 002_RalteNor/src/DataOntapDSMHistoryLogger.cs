@@ -114,9 +114,10 @@ namespace RalteNor
         {
             List<DataOntapDSMHistory> finalHistoryList = new List<DataOntapDSMHistory>();
             List<DataOntapDSMHistory> currentHistoryList = null;
-            // Only pathHistoryDictionary is locked here. Reading pathErrorDictionary is not
-            // ordered against AddToPathErrorDisctionary, which locks the other dictionary.
+            // Both dictionaries are locked, in this order, so neither add can change a list
+            // while it is read.
             lock (pathHistoryDictionary)
+            lock (pathErrorDictionary)
             {
                 try
                 {
@@ -308,15 +309,13 @@ namespace RalteNor
                                              ((historyItem.SRBStatus == null) || (historyItem.SRBStatus == "") ? "NA" : historyItem.SRBStatus) + '#';
                                 // The timestamp format is fixed, so the file does not depend on
                                 // the machine's culture.
-                                entrytoLog = entrytoLog + historyItem.Ticks + '#' + historyItem.TimeStamp.ToString("MM/dd/yyyy h:mm:ss tt");
+                                entrytoLog = entrytoLog + historyItem.Ticks + '#' + historyItem.TimeStamp.ToString("MM/dd/yyyy h:mm:ss tt", System.Globalization.CultureInfo.InvariantCulture);
                                 logFile.WriteLine(entrytoLog);
 
                             }
                         }
                     }
                 }
-                // If a write throws, the catch only logs it and the writer is left open until it
-                // is finalized.
                 logFile.Flush();
                 logFile.Close();
             }
@@ -324,6 +323,11 @@ namespace RalteNor
             {
                 DataOntapDSMUtils.logUtility.WriteLine("ERROR: ExportEventsToCSVFile exception " + exc.Message);
                 DataOntapDSMUtils.logUtility.WriteLine(exc.StackTrace);
+            }
+            finally
+            {
+                // Releases the file when a write above threw; after Close this does nothing.
+                try { if (logFile != null) logFile.Dispose(); } catch (IOException) { }
             }
         }
 

@@ -43,12 +43,11 @@ namespace RalteNor
             }
             set
             {
-                // Assigning null throws on value.Size. To clear the image, set it through the
-                // field, not this property.
+                // Null clears the image, and the text moves back to the left edge.
                 if (this.Image != value)
                 {
                     this.imageValue = value;
-                    this.imageSize = value.Size;
+                    this.imageSize = value == null ? Size.Empty : value.Size;
                     if (this.InheritedStyle != null)
                     {
                         Padding inheritedPadding = this.InheritedStyle.Padding;
@@ -115,9 +114,9 @@ namespace RalteNor
                 if (this.imageValue != value)
                 {
                     this.imageValue = value;
-                    // Null again throws here. InheritedStyle also needs the cell to be attached to
-                    // a grid.
-                    this.imageSize = value.Size;
+                    // Null clears the image as on the column. InheritedStyle needs the cell to be
+                    // attached to a grid.
+                    this.imageSize = value == null ? Size.Empty : value.Size;
                     Padding inheritedPadding = this.InheritedStyle.Padding;
                     this.Style.Padding = new Padding(this.imageSize.Width,
                         inheritedPadding.Top, inheritedPadding.Right, inheritedPadding.Bottom);

@@ -6,7 +6,7 @@ namespace RalteNor
 {
     public class DataOntapDSMMessageBoxWrapper
     {
-        [DllImport("coredll.dll", EntryPoint = "FindWindowW", SetLastError = true)]
+        [DllImport("user32.dll", EntryPoint = "FindWindowW", SetLastError = true)]
         private extern static IntPtr FindWindow(String lpClassName, String lpWindowName);
 
         public static void ShowMessage(String messageBoxText)

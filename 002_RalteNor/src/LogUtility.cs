@@ -38,7 +38,7 @@ namespace RalteNor
 
             String s = Assembly.GetExecutingAssembly().Location;
             sdir = Path.GetDirectoryName(s);
-            // The full path is fixed here and is built in the directory of the executing assembly.
+            // The full path is built in the directory of the executing assembly; FileName rebuilds it.
             szFullFileName = sdir + "\\" + fileName;
         }
 
@@ -46,7 +46,7 @@ namespace RalteNor
         {
             String sMessage;
             DateTime dt = DateTime.Now;
-            String szDateTime = dt.ToString("MM/dd/yyyy hh:mm:ss");
+            String szDateTime = dt.ToString("MM/dd/yyyy HH:mm:ss");
             int Milliseconds = dt.Millisecond;
             // Milliseconds are padded to three digits, so 7 ms is written as "007".
             sMessage = szDateTime + ":" + Milliseconds.ToString("000");
@@ -142,6 +142,7 @@ namespace RalteNor
             set
             {
                 this.fileName = value;
+                this.szFullFileName = sdir + "\\" + value;
             }
 
         }
