@@ -184,7 +184,7 @@ namespace Tests
         [Fact]
         public void IconColumnCellsShowOwnImageOrTheColumns()
         {
-            Bitmap columnIcon = new Bitmap(16, 16), cellIcon = new Bitmap(16, 16);
+            Bitmap columnIcon = new Bitmap(16, 16), cellIcon = new Bitmap(20, 20);
             DataGridView grid = new DataGridView();
             DataOntapDSMImageAndTextColumn column = new DataOntapDSMImageAndTextColumn();
             grid.Columns.Add(column);
@@ -196,10 +196,10 @@ namespace Tests
             cell.Image = cellIcon;
             Assert.Same(cellIcon, cell.Image);
             Assert.Same(columnIcon, ((TextAndImageCell)grid.Rows[0].Cells[0]).Image);
-            Assert.Equal(16, cell.Style.Padding.Left);
+            Assert.Equal(20, cell.Style.Padding.Left);
             cell.Image = null;
             Assert.Same(columnIcon, cell.Image);
-            Assert.Equal(0, cell.Style.Padding.Left);
+            Assert.Equal(16, cell.Style.Padding.Left);
         }
     }
 }

@@ -114,9 +114,9 @@ namespace RalteNor
                 if (this.imageValue != value)
                 {
                     this.imageValue = value;
-                    // Null clears the image as on the column. InheritedStyle needs the cell to be
-                    // attached to a grid.
-                    this.imageSize = value == null ? Size.Empty : value.Size;
+                    // Null clears the cell's own image, and the padding then fits the column's
+                    // image, if any. InheritedStyle needs the cell to be attached to a grid.
+                    this.imageSize = this.Image == null ? Size.Empty : this.Image.Size;
                     Padding inheritedPadding = this.InheritedStyle.Padding;
                     this.Style.Padding = new Padding(this.imageSize.Width,
                         inheritedPadding.Top, inheritedPadding.Right, inheritedPadding.Bottom);

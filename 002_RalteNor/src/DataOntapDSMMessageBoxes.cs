@@ -6,7 +6,7 @@ namespace RalteNor
 {
     public class DataOntapDSMMessageBoxWrapper
     {
-        [DllImport("user32.dll", EntryPoint = "FindWindowW", SetLastError = true)]
+        [DllImport("user32.dll", EntryPoint = "FindWindowW", CharSet = CharSet.Unicode, SetLastError = true)]
         private extern static IntPtr FindWindow(String lpClassName, String lpWindowName);
 
         public static void ShowMessage(String messageBoxText)
